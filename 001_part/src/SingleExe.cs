@@ -15,12 +15,12 @@ internal static class SingleExe {
  // Waits up to three minutes for another start to finish extracting; a timeout throws, which
  // reaches the message box.
  using(Mutex m=new Mutex(false,"Local\\QuasarenCodexPortableExtractionR8")){if(!m.WaitOne(TimeSpan.FromMinutes(3)))throw new IOException("Outra inicializacao esta em andamento.");try{
- if(!File.Exists(Path.Combine(target,"ready"))){string temp=Path.Combine(data,"extract-"+Guid.NewGuid().ToString("N"));Directory.CreateDirectory(temp);
+ if(!File.Exists(Path.Combine(target,"ready"))){string temp=Path.Combine(data,"extract-"+Guid.NewGuid().ToString("N"));Directory.CreateDirectory(temp);try{
  // Each entry's resolved path must lie under temp, so a name like ../x aborts extraction; names
  // ending in / become folders.
  using(Stream s=Assembly.GetExecutingAssembly().GetManifestResourceStream("payload"))using(ZipArchive z=new ZipArchive(s,ZipArchiveMode.Read))foreach(ZipArchiveEntry e in z.Entries){string p=Path.GetFullPath(Path.Combine(temp,e.FullName));if(!p.StartsWith(temp+Path.DirectorySeparatorChar,StringComparison.OrdinalIgnoreCase))throw new IOException("Arquivo de pacote invalido.");if(e.FullName.EndsWith("/"))Directory.CreateDirectory(p);else{Directory.CreateDirectory(Path.GetDirectoryName(p));e.ExtractToFile(p,false);}}
  // The folder is renamed into target only after the ready marker exists, so later starts skip a
  // complete copy.
- if(!File.Exists(Path.Combine(temp,"QUASAREN CODEX.exe")))throw new IOException("Pacote incompleto.");File.WriteAllText(Path.Combine(temp,"ready"),"r8");Directory.Move(temp,target);}}finally{m.ReleaseMutex();}}
+ if(!File.Exists(Path.Combine(temp,"QUASAREN CODEX.exe")))throw new IOException("Pacote incompleto.");File.WriteAllText(Path.Combine(temp,"ready"),"r8");Directory.Move(temp,target);}catch{Directory.Delete(temp,true);throw;}}}finally{m.ReleaseMutex();}}
  // The data folder is passed through an environment variable; the child process is not awaited.
  ProcessStartInfo si=new ProcessStartInfo(exe){UseShellExecute=false,WorkingDirectory=target};si.EnvironmentVariables["QUASAREN_PORTABLE_HOME"]=data;Process.Start(si);}catch(Exception ex){MessageBox.Show(ex.Message,"QUASAREN CODEX",MessageBoxButtons.OK,MessageBoxIcon.Error);}}}
