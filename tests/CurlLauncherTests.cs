@@ -5,7 +5,7 @@ using Xunit;
 
 public class CurlLauncherTests
 {
-    private const string Exe = "002_part/bin/Debug/net48/CurlLauncher.exe";
+    private const string Exe = "CurlLauncher/bin/Debug/net48/CurlLauncher.exe";
     private readonly string folder = Mono.NewFolder();
 
     private (int Code, string Output, string Error) Curl(string path, string[] args) =>

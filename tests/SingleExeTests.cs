@@ -5,7 +5,7 @@ using Xunit;
 
 public class SingleExeTests
 {
-    private const string Exe = "001_part/bin/Debug/net48/SingleExe.exe";
+    private const string Exe = "SingleExe/bin/Debug/net48/SingleExe.exe";
     private readonly string home = Mono.NewFolder();
     private string Data => Path.Combine(home, "QUASAREN CODEX Portable");
     private string Target => Path.Combine(Data, "runtime-r8");
